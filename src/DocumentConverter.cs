@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Aspose.Words;
 using Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer;
-using Aspose.Words.Replacing;
 
 namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 {

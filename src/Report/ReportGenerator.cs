@@ -1,6 +1,5 @@
 using Aspose.Words;
 using Aspose.Words.Drawing;
-using Aspose.Words.Fonts;
 using Aspose.Words.Tables;
 using log4net;
 using System;
@@ -295,9 +294,8 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 
             foreach (var row in rows)
             {
-                // Unlike Export, all columns are written in dictionary order, including hidden
-                // ones, which get an empty cell.
-                foreach (var columnInfo in _masterColumns.Values)
+                // As in the header, only the visible columns are written, in dictionary order.
+                foreach (var columnInfo in _masterColumns.Values.Where(c => !c.IsHidden))
                 {
                     var columnId = columnInfo.Key;
                     var cell = _docBuilder.InsertCell();
