@@ -36,7 +36,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 			UnderlyingDocument = new Document(stream);
 		}
 
-		public Document UnderlyingDocument { get; private set; }
+		public Document UnderlyingDocument { get; }
 
 		public string HierarchicalDocumentName { get; set; }
 

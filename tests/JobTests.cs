@@ -7,8 +7,6 @@ using System.Linq;
 using System.Text;
 using Aspose.Words;
 using Aspose.Words.Drawing;
-using Aspose.Words.Fields;
-using Aspose.Words.Tables;
 using Xunit;
 
 namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.Tests

@@ -103,8 +103,6 @@ namespace Aspose.Words
 			set { variables[name] = value ?? ""; }
 		}
 
-		public void Add(string name, string value) => this[name] = value;
-
 		public bool Contains(string name) => variables.ContainsKey(name);
 
 		public void Remove(string name) => variables.Remove(name);
@@ -126,7 +124,7 @@ namespace Aspose.Words
 
 		public string Name { get; }
 
-		public object Value { get; set; }
+		public object Value { get; }
 
 		public override string ToString() => Convert.ToString(Value);
 	}
