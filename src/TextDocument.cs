@@ -149,14 +149,9 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 			return RemoveNodes(bookmarkStart, bookmarkEnd, true);
 		}
 
-		/// <summary>
-		/// Removes the nodes that lie wholly between start and end in document order. When they stand
-		/// in two paragraphs of one story, the rest of the end's paragraph joins the start's.
-		/// </summary>
+		/// <summary>Removes the nodes that lie wholly between start and end in document order.</summary>
 		public Node RemoveNodes(Node start, Node end, bool includeStartEnd)
 		{
-			var startParagraph = start.ParentNode as Paragraph;
-			var endParagraph = end.ParentNode as Paragraph;
 			var following = includeStartEnd ? end.NextPreOrder(UnderlyingDocument) : end;
 			var nodes = includeStartEnd ? new List<Node> { start, end } : new List<Node>();
 			for (var node = start.NextPreOrder(UnderlyingDocument); node != null && node != end;)
@@ -174,14 +169,6 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 				node = node?.NextSibling;
 			}
 			nodes.ForEach(node => node.Remove());
-			if (startParagraph != null && endParagraph != null && startParagraph != endParagraph && startParagraph.ParentNode == endParagraph.ParentNode)
-			{
-				foreach (var node in endParagraph.GetChildNodes(NodeType.Any, false))
-				{
-					startParagraph.AppendChild(node);
-				}
-				endParagraph.Remove();
-			}
 			return following;
 		}
 

@@ -236,6 +236,10 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 			var paragraph = Paragraphs(document).Last();
 			paragraph.AppendChild(new BookmarkStart(document.UnderlyingDocument, "bm"));
 			paragraph.AppendChild(new BookmarkEnd(document.UnderlyingDocument, "bm"));
+			var builder = new DocumentBuilder(document.UnderlyingDocument);
+			builder.MoveTo(paragraph);
+			builder.InsertField("DOCVARIABLE v", "");
+			document.SetVariable("v", "value");
 			var second = Factory.OpenNewTextDocument();
 			second.AppendHeading("B", 1);
 			second.AppendText("b text");
@@ -245,6 +249,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 			Assert.Equal(new[] { "A", "B" }, headings.Select(heading => heading.Heading));
 			Assert.Contains(@"\outlinelevel1{\plain A1}", headings[0].ChildrenContentRtf);
 			Assert.DoesNotContain("b text", headings[0].ChildrenContentRtf);
+			Assert.Contains("{\\plain value}", headings[0].ChildrenContentRtf);
 			Assert.Contains("Font.Color=\"" + Color.Blue.ToArgb(), File.ReadAllText(colored));
 			Assert.Equal(2, document.GetPrecedingHeadingLevel("bm"));
 			Assert.Equal(new[] { "A", "B" }, document.GetSectionNames());
