@@ -260,7 +260,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 		[Fact]
 		public void LoadsRtfStringWithList()
 		{
-			var document = Factory.LoadTextDocumentFromRTFString(@"{\rtf1\pard\ls1 one\par\pard\ls1 two\par\pard plain}");
+			var document = Factory.LoadTextDocumentFromRTFString(@"{\rtf1\pard\ls1 one\par\pard\ls2 two\par\pard plain}");
 			Assert.Single(document.UnderlyingDocument.Lists);
 			Assert.Equal(new[] { "one", "two", "plain" }, Paragraphs(document).Select(paragraph => paragraph.GetText().Trim()));
 			Assert.Equal(new[] { true, true, false }, Paragraphs(document).Select(paragraph => paragraph.IsListItem));
