@@ -271,8 +271,8 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
         {
             var saveFormat = SaveFormat.Docx;
 
-            // Only an exact, lower-case ".pdf" selects PDF; any other extension is saved as Docx.
-            if (outputExtension == ".pdf")
+            // ".pdf" in any case selects PDF; any other extension is saved as Docx.
+            if (string.Equals(outputExtension, ".pdf", StringComparison.OrdinalIgnoreCase))
             {
                 saveFormat = SaveFormat.Pdf;
             }
@@ -286,9 +286,8 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
         /// </summary>
         private void CreateRowsAndChildRows(List<HierarchicalReportRowData> rows, int groupLevel = 0)
         {
-            // ChildRows must not be null: a row without children needs an empty list, or the
-            // recursive call throws.
-            if (rows.Count == 0) return;
+            // A row without children may leave ChildRows null or empty.
+            if (rows == null || rows.Count == 0) return;
 
 
 
@@ -435,7 +434,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
                         try
                         {                             
                             var ic = new System.Drawing.ImageConverter();
-                            var img = (System.Drawing.Image)ic.ConvertFrom(cellValue);
+                            using var img = (System.Drawing.Image)ic.ConvertFrom(cellValue);
 
                             if (img != null)
                             {
@@ -488,7 +487,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
                             // A RichTextBox is used only to turn the RTF into plain text.
                             if (_ignoreRtfFormat)
                             {
-                                var rtfTextBox = new System.Windows.Forms.RichTextBox();
+                                using var rtfTextBox = new System.Windows.Forms.RichTextBox();
                                 rtfTextBox.Rtf = text;
                                 _docBuilder.Write(rtfTextBox.Text);
                             }
