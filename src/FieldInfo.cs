@@ -37,14 +37,14 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 			this.FieldCodeNodes = this.NextPreOrderNodes(this.Start).TakeWhile(node => !(node is FieldSeparator)).ToArray();
 			this.FieldCode = String.Concat(this.FieldCodeNodes.Select(node => node.Range.Text).ToArray());
 			// An empty field code means the separator directly follows the start.
-			var startOrLastFieldCodeNode = this.FieldCodeNodes.LastOrDefault() ?? (Node)this.Start;
+			var startOrLastFieldCodeNode = this.FieldCodeNodes.LastOrDefault() ?? this.Start;
 			// First throws when nothing follows in the document.
 			this.Separator = (FieldSeparator)this.NextPreOrderNodes(startOrLastFieldCodeNode).First();
 			// Stops at the first FieldEnd, so a field nested in the result ends the scan early.
 			this.FieldResultNodes = this.NextPreOrderNodes(this.Separator).TakeWhile(node => !(node is FieldEnd)).ToArray();
 			this.FieldResult = String.Concat(this.FieldResultNodes.Select(node => node.Range.Text).ToArray());
-			var separatorOrLastFieldCodeNode = this.FieldResultNodes.LastOrDefault() ?? (Node)this.Separator;
-			this.End = (FieldEnd)this.NextPreOrderNodes(separatorOrLastFieldCodeNode).First();
+			var separatorOrLastFieldResultNode = this.FieldResultNodes.LastOrDefault() ?? this.Separator;
+			this.End = (FieldEnd)this.NextPreOrderNodes(separatorOrLastFieldResultNode).First();
 		}
 
 		/// <summary>
