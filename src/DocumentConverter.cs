@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Aspose.Words;
-using Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer;
 
 namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 {
@@ -16,8 +15,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 			// ToArray copies the whole buffer regardless of the stream position, so the end
 			// position does not matter here.
 			var memoryStream = ToHtml(new MemoryStream(sourceDocument));
-			var convertedBytes = memoryStream.ToArray();
-			return convertedBytes;
+			return memoryStream.ToArray();
 		}
 
 		public static MemoryStream ToHtml(Stream sourceDocument)
