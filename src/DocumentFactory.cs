@@ -1,5 +1,4 @@
 using Aspose.Words;
-using Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,12 +100,12 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer
 		/// <param name="textDocument"></param>
 		public static void RepairLists(ITextDocument textDocument)
 		{
-			var textDocumentTextDocument = textDocument as TextDocument;
+			var concreteTextDocument = textDocument as TextDocument;
 			// Only the concrete TextDocument is handled; other implementations and null are
 			// silently ignored.
-			if (textDocumentTextDocument == null || textDocumentTextDocument.UnderlyingDocument == null) return;
+			if (concreteTextDocument == null || concreteTextDocument.UnderlyingDocument == null) return;
 
-			foreach (var paragraph in textDocumentTextDocument.UnderlyingDocument.GetChildNodes(NodeType.Paragraph, true).Cast<Paragraph>())
+			foreach (var paragraph in concreteTextDocument.UnderlyingDocument.GetChildNodes(NodeType.Paragraph, true).Cast<Paragraph>())
 			{
 				// Only direct siblings count. A list item separated by any non-paragraph node,
 				// such as a table, starts its own list.
