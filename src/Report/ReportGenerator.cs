@@ -445,12 +445,12 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
                                     var imgHeight = (img.Height < 50) ? -1 : 50;
                                     var imgWidth = (img.Width < 50) ? -1 : 50;
 
-                                    _docBuilder.InsertImage(img, RelativeHorizontalPosition.Character, 0, RelativeVerticalPosition.Paragraph, 0, (double)imgWidth, (double)imgHeight, WrapType.Inline);
+                                    _docBuilder.InsertImage(img, RelativeHorizontalPosition.Character, 0, RelativeVerticalPosition.Paragraph, 0, imgWidth, imgHeight, WrapType.Inline);
                                     _docBuilder.Write("\t");
                                 }
                                 else
                                 {
-                                    _docBuilder.InsertImage(img, RelativeHorizontalPosition.Character, 0, RelativeVerticalPosition.Paragraph, 0, (double)13, (double)13, WrapType.Inline);
+                                    _docBuilder.InsertImage(img, RelativeHorizontalPosition.Character, 0, RelativeVerticalPosition.Paragraph, 0, 13, 13, WrapType.Inline);
                                     _docBuilder.Write("\t");
                                 } 
                             }  
