@@ -330,19 +330,19 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 
         private void CreateMasterColumns(int rowIndex)
         {
-            CreateHeaderCell(rowIndex, _masterColumns, _masterBackColor, _masterForeColor);
+            CreateHeaderRow(rowIndex, _masterColumns, _masterBackColor, _masterForeColor);
         }
 
         private void CreateDetailColumns(int rowIndex)
         {
-            CreateHeaderCell(rowIndex, _detailColumns, _detailBackColor, _detailForeColor, 1);
+            CreateHeaderRow(rowIndex, _detailColumns, _detailBackColor, _detailForeColor, 1);
         }
 
         /// <summary>
         /// Assigns each column's Index as a side effect; the row writers rely on it, so this must
         /// run before any data row.
         /// </summary>
-        private void CreateHeaderCell(int rowIndex, Dictionary<string, ReportColumnInfo> columns, System.Drawing.Color? backColor, System.Drawing.Color? foreColor, int columnStartIndex = 0)
+        private void CreateHeaderRow(int rowIndex, Dictionary<string, ReportColumnInfo> columns, System.Drawing.Color? backColor, System.Drawing.Color? foreColor, int columnStartIndex = 0)
         { 
             // Starts one below columnStartIndex so the first visible column receives
             // columnStartIndex itself.
