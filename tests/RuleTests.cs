@@ -8,13 +8,13 @@ using Xunit;
 
 namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.Tests
 {
-	/// <summary>The rules that the jobs rest on.</summary>
+	/// <summary>The rules that the document operations rest on.</summary>
 	public class RuleTests
 	{
 		[Fact]
 		public void BookmarkInfoChecksItsArgumentsAndFindsRanges()
 		{
-			var document = JobTests.WithBookmarks("a", "b");
+			var document = DocumentTests.WithBookmarks("a", "b");
 			var doc = document.UnderlyingDocument;
 			Assert.Throws<ArgumentNullException>(() => new BookmarkInfo(null, "a", "a"));
 			Assert.Throws<ArgumentNullException>(() => new BookmarkInfo(doc, null, "a"));
@@ -35,7 +35,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 		[Fact]
 		public void SelectorAnswersTakeSkipStopAndTakeAndStop()
 		{
-			var document = JobTests.WithBookmarks("a", "b", "c", "d", "e");
+			var document = DocumentTests.WithBookmarks("a", "b", "c", "d", "e");
 			document.RemoveBookmarks(name => name == "a" ? SelectorResult.Skip : name == "c" ? SelectorResult.TakeAndStop : SelectorResult.Take);
 			document.RemoveBookmarks(name => SelectorResult.Stop);
 			Assert.Equal(new[] { true, false, false, true, true }, new[] { "a", "b", "c", "d", "e" }.Select(document.DoesBookmarkExist));
@@ -69,7 +69,7 @@ namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.
 			document.AppendList(new[] { "one" });
 			document.AppendList(new[] { "two" });
 			document.AppendList(new[] { "three" });
-			var paragraphs = JobTests.Paragraphs(document);
+			var paragraphs = DocumentTests.Paragraphs(document);
 			paragraphs[0].ParentNode.InsertAfter(new Table(document.UnderlyingDocument), paragraphs[0]);
 			DocumentFactory.RepairLists(document);
 			Assert.NotSame(paragraphs[0].ListFormat.List, paragraphs[1].ListFormat.List);

@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Ixtevo.Objectif.Components.DocumentComposerComponent.DocumentComposer.Tests
 {
-	/// <summary>One test for each job, through DocumentFactory and TextDocument as a caller uses them.</summary>
-	public class JobTests
+	/// <summary>The document operations, through DocumentFactory and TextDocument as a caller uses them.</summary>
+	public class DocumentTests
 	{
 		private static readonly DocumentFactory Factory = new DocumentFactory();
 
